@@ -17,7 +17,7 @@ namespace MelviRix.Report
         private readonly string reportJasonKey = "Report";
         private readonly string reportDataFileName = "report.json";
 
-        public static readonly string ReportOutputFilePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\reporttmp.docx";
+        public static readonly string ReportOutputFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "reporttmp.docx");
 
         private int groupNo;
         private ReportSetting setting = null;

@@ -4,7 +4,6 @@ using MelviRix.Device;
 using MelviRix.Log;
 using MelviRix.ReportWrapper;
 using MelviRix.WPF.Controls.Monitor;
-using MelviRix.WPF.Languages.Resources;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -33,7 +32,7 @@ namespace MelviRix.Report
         {
         }
 
-        public static readonly string ReportOutputFilePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + "reporttmp.docx";
+        public static readonly string ReportOutputFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "reporttmp.docx");
 
         public void Setup(ReportSetting reportSetting, int groupNo)
         {

@@ -23,8 +23,8 @@ namespace MelviRix.Report
         /// <summary>
         /// Every report overwrites this one file in the user's Documents folder.
         /// </summary>
-        public static readonly string ReportOutputFilePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) 
-            + "\\reporttmp.docx";
+        public static readonly string ReportOutputFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
+            "reporttmp.docx");
 
         int groupNo;
         ReportSetting setting;

@@ -48,7 +48,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to AlarmPath.
+        ///   Looks up a localized string similar to AlarmList.
         /// </summary>
         internal static string IDS_AlarmPath {
             get {
@@ -138,7 +138,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CursorTime.
+        ///   Looks up a localized string similar to CursorValue{0}-Time{1}.
         /// </summary>
         internal static string IDS_CursorTime {
             get {
@@ -147,7 +147,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CursorTimeDiff.
+        ///   Looks up a localized string similar to CursorValue{0}-Time Difference.
         /// </summary>
         internal static string IDS_CursorTimeDiff {
             get {
@@ -156,7 +156,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CursorValue.
+        ///   Looks up a localized string similar to CursorValue{0}-Cursor{1}.
         /// </summary>
         internal static string IDS_CursorValue {
             get {
@@ -165,7 +165,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CursorValueDiff.
+        ///   Looks up a localized string similar to CursorValue{0}-Cursor Difference.
         /// </summary>
         internal static string IDS_CursorValueDiff {
             get {
@@ -174,7 +174,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CursorValuePath.
+        ///   Looks up a localized string similar to CursorValue.
         /// </summary>
         internal static string IDS_CursorValuePath {
             get {
@@ -183,7 +183,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to EndTime.
+        ///   Looks up a localized string similar to StopTime.
         /// </summary>
         internal static string IDS_EndTime {
             get {
@@ -228,7 +228,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to MonitorGroupConfigPath.
+        ///   Looks up a localized string similar to MeasurementGroupSetting.
         /// </summary>
         internal static string IDS_MonitorGroupConfigPath {
             get {
@@ -237,7 +237,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to MonitorInterval.
+        ///   Looks up a localized string similar to SamplingInterval.
         /// </summary>
         internal static string IDS_MonitorInterval {
             get {
@@ -246,7 +246,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to PicturePath.
+        ///   Looks up a localized string similar to Trend.
         /// </summary>
         internal static string IDS_PicturePath {
             get {
@@ -354,7 +354,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ReportTemplateFileError.
+        ///   Looks up a localized string similar to The report template file could not be opened.
         /// </summary>
         internal static string IDS_ReportTemplateFileError {
             get {
@@ -426,7 +426,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to StatisticCursorTime.
+        ///   Looks up a localized string similar to Statistics{0}-Time{1}.
         /// </summary>
         internal static string IDS_StatisticCursorTime {
             get {
@@ -435,7 +435,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to StatisticCursorTimeDiff.
+        ///   Looks up a localized string similar to Statistics{0}-Time Difference.
         /// </summary>
         internal static string IDS_StatisticCursorTimeDiff {
             get {
@@ -444,7 +444,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to StatisticCursorValue.
+        ///   Looks up a localized string similar to Statistics{0}-Cursor{1}.
         /// </summary>
         internal static string IDS_StatisticCursorValue {
             get {
@@ -453,7 +453,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to StatisticCursorValueDiff.
+        ///   Looks up a localized string similar to Statistics{0}-Cursor Difference.
         /// </summary>
         internal static string IDS_StatisticCursorValueDiff {
             get {
@@ -462,7 +462,7 @@ namespace MelviRix.Report {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to StatisticsPath.
+        ///   Looks up a localized string similar to Statistics.
         /// </summary>
         internal static string IDS_StatisticsPath {
             get {
