@@ -231,9 +231,10 @@ namespace MelviRix.Report
 
                         this.obj["CursorValue" + monitorGroupData.MonitorGroupNo.ToString() + "-Time" + "A"] = String.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", dtA);
                         this.obj["CursorValue" + monitorGroupData.MonitorGroupNo.ToString() + "-Time" + "B"] = String.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", dtB);
-                        // The "hh" format shows only the hours part of the span, and milliseconds
-                        // are appended as three digits. For example, 1.5 s becomes "00:00:01 500".
-                        this.obj["CursorValue" + monitorGroupData.MonitorGroupNo.ToString() + "-Time Difference"] = (dtB - dtA).ToString(@"hh\:mm\:ss") + " " + (dtB - dtA).Milliseconds.ToString("000");
+                        // The hours count whole days too, and milliseconds are appended as three
+                        // digits. For example, 1.5 s becomes "00:00:01 500", and 25 h becomes
+                        // "25:00:00 000".
+                        this.obj["CursorValue" + monitorGroupData.MonitorGroupNo.ToString() + "-Time Difference"] = DataUtility.GetTimeSpanStr(dtB - dtA);
 
                         for (int j = 0; j < monitorGroupData.Channels.Count; j++)
                         {
@@ -366,7 +367,7 @@ namespace MelviRix.Report
                             this.obj["Statistics" + sr.MonitorGroupNo.ToString() + "-Time" + "B"] = DataUtility.GetDateTimeStr(sr.EndTime, sr.CursorB, sr.Interval, timeMode);
                             // The span is taken from the result's start and end times, not from
                             // the cursor times written above.
-                            this.obj["Statistics" + sr.MonitorGroupNo.ToString() + "-Time Difference"] = (sr.EndTime - sr.StartTime).ToString(@"hh\:mm\:ss") + " " + (sr.EndTime - sr.StartTime).Milliseconds.ToString("000");
+                            this.obj["Statistics" + sr.MonitorGroupNo.ToString() + "-Time Difference"] = DataUtility.GetTimeSpanStr(sr.EndTime - sr.StartTime);
 
 
 
@@ -416,7 +417,7 @@ namespace MelviRix.Report
                     }
                 }
             }
-            else
+            else if (this.setting.MonitorGroupDatas != null)
             {
                 // When there are no statistic results, every group still gets an empty Statistics
                 // array.
@@ -693,6 +694,10 @@ namespace MelviRix.Report
                     if (this.reportHandler != IntPtr.Zero)
                     {
                         result = ReportWrapper.ReportWrapper.RTReplace(this.reportHandler, true);
+                    }
+                    else
+                    {
+                        result = false;
                     }
                 }
                 catch

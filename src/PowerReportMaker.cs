@@ -233,12 +233,10 @@ namespace MelviRix.Report
                         obj[string.Format("CursorValue{0}-Time{1}"
                             , mgd.MonitorGroupNo
                             , "B")] = string.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", dateTimeB);
-                        // The hh part of the TimeSpan format wraps at 24 hours and drops days, and
-                        // a negative span loses its sign; milliseconds are appended after a space,
-                        // e.g. 1.5 s gives "00:00:01 500".
+                        // The hours count whole days too, a negative span keeps its sign, and
+                        // milliseconds are appended after a space, e.g. 1.5 s gives "00:00:01 500".
                         obj[string.Format("CursorValue{0}-Time Difference"
-                            , mgd.MonitorGroupNo)] = string.Format("{0} ", (dateTimeB - dateTimeA).ToString("hh\\:mm\\:ss"))
-                            + (dateTimeB - dateTimeA).Milliseconds.ToString("000");
+                            , mgd.MonitorGroupNo)] = DataUtility.GetTimeSpanStr(dateTimeB - dateTimeA);
 
                         for (Int32 j = 0; j < mgd.Channels.Count; ++j)
                         {
@@ -362,8 +360,7 @@ namespace MelviRix.Report
                             // This uses the statistic's StartTime and EndTime rather than the
                             // cursor-derived times above, so the two can differ.
                             obj[string.Format("Statistics{0}-Time Difference"
-                                , sr.MonitorGroupNo)] = (sr.EndTime - sr.StartTime).ToString("hh\\:mm\\:ss") + " "
-                                + (sr.EndTime - sr.StartTime).Milliseconds.ToString("000");
+                                , sr.MonitorGroupNo)] = DataUtility.GetTimeSpanStr(sr.EndTime - sr.StartTime);
 
                             JArray statistics = new JArray();
                             // Replaces the empty array stored above under the same key; the empty
@@ -663,13 +660,16 @@ namespace MelviRix.Report
             {
                 try
                 {
-                    // reportHandler stays zero if opening fails; ret then keeps the RTSetDataFile
-                    // result, so later calls get a zero handle.
+                    // reportHandler stays zero if opening fails, and ret then turns false.
                     reportHandler = ReportWrapper.ReportWrapper.RTOpen(setting.ReportTemplateFilePath,
                         reportJasonKey, resourcePath);
                     if (reportHandler != IntPtr.Zero)
                     {
                         ret = ReportWrapper.ReportWrapper.RTReplace(reportHandler, true);
+                    }
+                    else
+                    {
+                        ret = false;
                     }
                 }
                 catch

@@ -185,10 +185,9 @@ namespace MelviRix.Report
                         monitorGroupData.Provider.GetTime(monitorGroupData.CursorB, ref tB);
                         obj[string.Format(Resource.IDS_CursorTime, monitorGroupData.MonitorGroupNo, "A")] = string.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", tA);
                         obj[string.Format(Resource.IDS_CursorTime, monitorGroupData.MonitorGroupNo, "B")] = string.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", tB);
-                        // TimeSpan "hh" drops whole days, so a gap of 1 day 2 hours shows as
-                        // 02:00:00; the milliseconds are added after a space, because the custom
-                        // format has no separator there.
-                        obj[string.Format(Resource.IDS_CursorTimeDiff, monitorGroupData.MonitorGroupNo)] = (tB - tA).ToString(@"hh\:mm\:ss") + " " + (tB - tA).Milliseconds.ToString("000");
+                        // The hours count whole days too, so a gap of 1 day 2 hours shows as
+                        // 26:00:00 000, and cursor B before cursor A gives a minus sign.
+                        obj[string.Format(Resource.IDS_CursorTimeDiff, monitorGroupData.MonitorGroupNo)] = DataUtility.GetTimeSpanStr(tB - tA);
 
                         for (int j = 0; j < monitorGroupData.Channels.Count; j++)
                         {
@@ -298,9 +297,8 @@ namespace MelviRix.Report
                                 obj[string.Format(Resource.IDS_StatisticCursorTime, statisticResult.MonitorGroupNo, "A")] = DataUtility.GetDateTimeStr(statisticResult.StartTime, statisticResult.CursorA, statisticResult.Interval, timeMode);
                                 obj[string.Format(Resource.IDS_StatisticCursorTime, statisticResult.MonitorGroupNo, "B")] = DataUtility.GetDateTimeStr(statisticResult.EndTime, statisticResult.CursorB, statisticResult.Interval, timeMode);
                                 // The time difference uses StartTime and EndTime, not the cursor
-                                // positions; like the cursor section, whole days are dropped by
-                                // the "hh" format.
-                                obj[string.Format(Resource.IDS_StatisticCursorTimeDiff, statisticResult.MonitorGroupNo)] = (statisticResult.EndTime - statisticResult.StartTime).ToString(@"hh\:mm\:ss") + " " + (statisticResult.EndTime - statisticResult.StartTime).Milliseconds.ToString("000");
+                                // positions.
+                                obj[string.Format(Resource.IDS_StatisticCursorTimeDiff, statisticResult.MonitorGroupNo)] = DataUtility.GetTimeSpanStr(statisticResult.EndTime - statisticResult.StartTime);
 
 
                                 // Replaces the empty array stored just above under the same key,
@@ -342,10 +340,9 @@ namespace MelviRix.Report
                     }
                 }
             }
-            else
+            else if (setting.MonitorGroupDatas != null)
             {
-                // With no results this branch reads MonitorGroupDatas without checking it for
-                // null, unlike the branch above.
+                // With no results every group still gets an empty Statistics array.
                 for (int i = 0; i < setting.MonitorGroupDatas.Count; i++)
                 {
                     int monitorGroupNo = setting.MonitorGroupDatas[i].MonitorGroupNo;
@@ -483,11 +480,14 @@ namespace MelviRix.Report
                     // reportJasonKey names the root property under which all report fields are
                     // stored, so the template is opened with that same key.
                     reportHandler = MelviRix.ReportWrapper.ReportWrapper.RTOpen(setting.ReportTemplateFilePath, reportJasonKey, resourcePath);
-                    // A zero handle leaves ret true, so the caller goes on and calls
-                    // RTUpdateFields with that handle.
+                    // A zero handle means the template could not be opened, so ret turns false.
                     if (reportHandler != IntPtr.Zero)
                     {
                         ret = MelviRix.ReportWrapper.ReportWrapper.RTReplace(reportHandler, true);
+                    }
+                    else
+                    {
+                        ret = false;
                     }
                 }
                 catch

@@ -123,6 +123,34 @@ namespace MelviRix.Report.Tests
             Assert.Equal("01:01:01.500", DataUtility.GetDateTimeStr(DateTime.Now, 36615, 0.1, DataUtility.RelativeTimeMode));
         }
 
+        [Theory]
+        [InlineData(typeof(ReportMaker), null)]
+        [InlineData(typeof(LVRTReportMaker), "report.docx")]
+        public void CursorTimeDifferenceKeepsDaysAndSign(Type makerType, string fileName)
+        {
+            // Cursor B lies five samples of 5 h 0.25 s before cursor A.
+            string folder = TestReport.NewFolder();
+            ReportSetting setting = TestReport.Setting(folder, new TestDataProvider { Interval = 18000.25 });
+            setting.MonitorGroupDatas[0].DisplaySetting.groups[0].cursorA = 7;
+            setting.MonitorGroupDatas[0].DisplaySetting.groups[0].cursorB = 2;
+            TestReport.Make(Activator.CreateInstance(makerType), setting, fileName);
+
+            Assert.Equal("-25:00:01 250", (string)TestReport.Data(folder)["CursorValue0-Time Difference"]);
+        }
+
+        [Fact]
+        public void NoGroupListAndNoStatisticsWritesNoStatistics()
+        {
+            LVRTReportMaker maker = new LVRTReportMaker();
+            maker.Setup(new ReportSetting { MonitorGroupDatas = null }, 0);
+            Assert.Equal(ReportErrorCode.None, maker.PreMakeReport());
+
+            maker.MakeDataStatisticData(null, LabelMode.ChannelNo, 0);
+            maker.CloseMaker();
+
+            Assert.Empty(maker.GetReportObj());
+        }
+
         [Fact]
         public void StatisticRowsAndAlarmRows()
         {

@@ -30,6 +30,16 @@ namespace MelviRix.Data.Core
         }
 
         /// <summary>
+        /// Gives a time difference as hours:mm:ss fff, the hours counting whole days too, with a
+        /// minus sign when it is negative: 25 h 1.5 s gives "25:00:01 500".
+        /// </summary>
+        public static string GetTimeSpanStr(TimeSpan span)
+        {
+            TimeSpan length = span.Duration();
+            return (span < TimeSpan.Zero ? "-" : "") + string.Format("{0:00}:{1:mm\\:ss\\ fff}", Math.Floor(length.TotalHours), length);
+        }
+
+        /// <summary>
         /// Gives a sampling interval in seconds as text: 0.1 gives "100ms", 1 gives "1s" and 60
         /// gives "1min".
         /// </summary>
